@@ -78,7 +78,7 @@ namespace Syretor.Util
                                activity.SetTag("custom.entity_framework.command_timeout", command.CommandTimeout);
                            };
                        })
-                       .AddStackExchangeRedisInstrumentation(options =>
+                       .AddRedisInstrumentation(options =>
                        {
                            options.SetVerboseDatabaseStatements = true;
                            options.FlushInterval = TimeSpan.FromSeconds(1);

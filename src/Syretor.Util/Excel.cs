@@ -95,7 +95,7 @@ public static class Excel
 
         if (startCell != null && endCell != null)
         {
-            return Tuple.Create(startCell.CellReference.Value, endCell.CellReference.Value);
+            return System.Tuple.Create(startCell.CellReference.Value, endCell.CellReference.Value);
         }
 
         return null;

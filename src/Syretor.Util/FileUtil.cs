@@ -1,3 +1,4 @@
+using Syretor.Util.Kit;
 using Syretor.Util.Model;
 using Microsoft.AspNetCore.Http;
 using System.IO;

@@ -1,6 +1,6 @@
 using NFe.Classes;
 using NFe.Classes.Informacoes.Identificacao.Tipos;
-using NFe.Utils;
+using Syretor.Util.Modelos;
 using System.Data;
 
 namespace Syretor.Util

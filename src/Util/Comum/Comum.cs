@@ -17,7 +17,6 @@ using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
-using NFe.Utils;
 using Serilog;
 using Serilog.Events;
 using Serilog.Sinks.EventLog;
@@ -627,7 +626,7 @@ namespace Syretor.Util
         /// </summary>
         /// <param name="entrada">Texto original.</param>
         /// <returns>Texto tratado.</returns>
-        public static string RemoveCaracteresVazios(string entrada)
+        public static string RemoveCaracteresVazios(this string entrada)
         {
             if (string.IsNullOrWhiteSpace(entrada))
             {
