@@ -1196,6 +1196,7 @@ namespace Syretor.Util
                 sw.Write(docText);
             }
 
+            wordDoc.Save();
             return memoryStream.ToArray();
         }
 
