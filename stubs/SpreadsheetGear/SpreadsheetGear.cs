@@ -73,9 +73,12 @@ internal sealed class Workbook : IWorkbook
 {
     private readonly HSSFWorkbook _workbook = new();
 
+    // HSSF's palette has no free slot: a new colour takes over a slot, from the last one down.
+    private short _nextPaletteSlot = 0x3F;
+
     public Workbook()
     {
-        Worksheets = [new Worksheet(_workbook.CreateSheet("Sheet1"))];
+        Worksheets = [new Worksheet(this, _workbook.CreateSheet("Sheet1"))];
     }
 
     public IReadOnlyList<IWorksheet> Worksheets { get; }
@@ -86,21 +89,32 @@ internal sealed class Workbook : IWorkbook
         _workbook.Write(stream, true);
         return stream.ToArray();
     }
+
+    internal short PaletteIndex(Color color)
+    {
+        var palette = _workbook.GetCustomPalette();
+        var existing = palette.FindColor(color.R, color.G, color.B);
+        if (existing != null)
+            return existing.Indexed;
+
+        palette.SetColorAtIndex(_nextPaletteSlot, color.R, color.G, color.B);
+        return _nextPaletteSlot--;
+    }
 }
 
-internal sealed class Worksheet(ISheet sheet) : IWorksheet
+internal sealed class Worksheet(Workbook workbook, ISheet sheet) : IWorksheet
 {
-    public IRange Cells { get; } = new Range(sheet, 0, 0);
+    public IRange Cells { get; } = new Range(workbook, sheet, 0, 0);
 }
 
-internal sealed class Range(ISheet sheet, int row, int column) : IRange, IFont, IInterior
+internal sealed class Range(Workbook workbook, ISheet sheet, int row, int column) : IRange, IFont, IInterior
 {
     // HSSF gives every new cell the default cell format, record 15.
     private const short DefaultStyleIndex = 15;
 
     private ICell Cell => (sheet.GetRow(row) ?? sheet.CreateRow(row)).GetCell(column, MissingCellPolicy.CREATE_NULL_AS_BLANK);
 
-    public IRange this[int rowOffset, int columnOffset] => new Range(sheet, row + rowOffset, column + columnOffset);
+    public IRange this[int rowOffset, int columnOffset] => new Range(workbook, sheet, row + rowOffset, column + columnOffset);
 
     public object? Value
     {
@@ -112,8 +126,8 @@ internal sealed class Range(ISheet sheet, int row, int column) : IRange, IFont, 
                 case null or DBNull:
                     cell.SetBlank();
                     break;
-                case bool logico:
-                    cell.SetCellValue(logico);
+                case bool flag:
+                    cell.SetCellValue(flag);
                     break;
                 case sbyte or byte or short or ushort or int or uint or long or ulong or float or double or decimal:
                     cell.SetCellValue(Convert.ToDouble(value));
@@ -137,7 +151,7 @@ internal sealed class Range(ISheet sheet, int row, int column) : IRange, IFont, 
         {
             var style = OwnStyle();
             var font = sheet.Workbook.CreateFont();
-            font.Color = PaletteIndex(value);
+            font.Color = workbook.PaletteIndex(value);
             style.SetFont(font);
         }
     }
@@ -147,7 +161,7 @@ internal sealed class Range(ISheet sheet, int row, int column) : IRange, IFont, 
         set
         {
             var style = OwnStyle();
-            style.FillForegroundColor = PaletteIndex(value);
+            style.FillForegroundColor = workbook.PaletteIndex(value);
             style.FillPattern = FillPattern.SolidForeground;
         }
     }
@@ -180,11 +194,5 @@ internal sealed class Range(ISheet sheet, int row, int column) : IRange, IFont, 
             cell.CellStyle = style;
         }
         return cell.CellStyle;
-    }
-
-    private short PaletteIndex(Color color)
-    {
-        var palette = ((HSSFWorkbook)sheet.Workbook).GetCustomPalette();
-        return (palette.FindColor(color.R, color.G, color.B) ?? palette.AddColor(color.R, color.G, color.B)).Indexed;
     }
 }
