@@ -303,7 +303,7 @@ namespace Syretor.Util
             var auxano = chave.Substring(2, 2);
             var auxmes = chave.Substring(4, 2);
 
-            return new DateTime(Convert.ToInt32(auxano), Convert.ToInt32(auxmes), 1);
+            return new DateTime(2000 + Convert.ToInt32(auxano), Convert.ToInt32(auxmes), 1);
         }
     }
 }
