@@ -46,7 +46,7 @@ public class FTP
                 using (var ftp = new AsyncFtpClient(host, user, password))
                 {
                     await ftp.Connect();
-                    await ftp.DownloadFile($"{caminhoDownload}\\{nomeArquivo}", $"{caminhoFtp}/{nomeArquivo}");
+                    await ftp.DownloadFile(Path.Combine(caminhoDownload, nomeArquivo), $"{caminhoFtp}/{nomeArquivo}");
                     await ftp.Disconnect();
                     break;
                 }
@@ -172,7 +172,7 @@ public class FTP
                 {
                     await ftp.Connect();
 
-                    await ftp.UploadFile($"{diretorioArquivoLocal}\\{nomeArquivo}", $"{caminhoUpload}/{nomeArquivo}");
+                    await ftp.UploadFile(Path.Combine(diretorioArquivoLocal, nomeArquivo), $"{caminhoUpload}/{nomeArquivo}");
 
                     await ftp.Disconnect();
                     break;
