@@ -73,6 +73,24 @@ public class ComumTests
         Assert.Contains("WRN] mensagem de teste 42", saida.ToString());
     }
 
+    private sealed class Captura : List<Serilog.Events.LogEvent>, Serilog.Core.ILogEventSink
+    {
+        public void Emit(Serilog.Events.LogEvent logEvent) => Add(logEvent);
+    }
+
+    [Fact]
+    public void AddProperty_EnriqueceSoComValorPreenchido()
+    {
+        var configuracao = new Serilog.LoggerConfiguration();
+        var captura = new Captura();
+        Comum.AddProperty(configuracao, "machineName", "servidor-1");
+        Comum.AddProperty(configuracao, "vazia", " ");
+
+        configuracao.WriteTo.Sink(captura).CreateLogger().Information("x");
+
+        Assert.Equal(["machineName"], captura.Single().Properties.Keys);
+    }
+
     [Fact]
     public void Texto_LimpaEAjusta()
     {
