@@ -210,7 +210,7 @@ public class ComumTests
         var resultado = Comum.ReplaceInformationDocxFile(new() { ["#NOME#"] = "Ana", ["#PLACA#"] = "ABC1C34" }, original.ToArray());
 
         using var lido = WordprocessingDocument.Open(new MemoryStream(resultado), false);
-        Assert.Equal("Cliente: Ana, placa ABC1C34", lido.MainDocumentPart!.Document.Body!.InnerText);
+        Assert.Equal("Cliente: Ana, placa ABC1C34", lido.MainDocumentPart!.Document!.Body!.InnerText);
     }
 
     [Fact]

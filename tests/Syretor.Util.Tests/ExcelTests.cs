@@ -67,7 +67,7 @@ public class ExcelTests
         var resultado = Excel.ReplaceDataExcel(arquivo, new() { ["#NOME#"] = "Ana" });
 
         using var documento = SpreadsheetDocument.Open(new MemoryStream(resultado), false);
-        var celulas = documento.WorkbookPart!.WorksheetParts.Single().Worksheet.Descendants<Cell>().ToList();
+        var celulas = documento.WorkbookPart!.WorksheetParts.Single().Worksheet!.Descendants<Cell>().ToList();
         Assert.Equal(CellValues.String, celulas[0].DataType!.Value);
         Assert.Equal("Ana Silva", celulas[0].CellValue!.Text);
         Assert.Equal(CellValues.SharedString, celulas[1].DataType!.Value);

@@ -37,8 +37,9 @@ public sealed class ServidorFtp : IAsyncLifetime
 
     public async Task DisposeAsync()
     {
-        await _servicos!.GetRequiredService<IFtpServerHost>().StopAsync(CancellationToken.None);
-        await _servicos.DisposeAsync();
+        var servicos = _servicos!;
+        await servicos.GetRequiredService<IFtpServerHost>().StopAsync(CancellationToken.None);
+        await servicos.DisposeAsync();
         Directory.Delete(Raiz, true);
     }
 }
