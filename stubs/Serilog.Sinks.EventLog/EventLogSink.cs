@@ -21,12 +21,12 @@ namespace Serilog.Sinks.EventLog
 
         public void Emit(LogEvent logEvent)
         {
-            using var texto = new StringWriter();
-            _formatter.Format(logEvent, texto);
-            var tipo = logEvent.Level >= LogEventLevel.Error ? EventLogEntryType.Error
+            using var text = new StringWriter();
+            _formatter.Format(logEvent, text);
+            var entryType = logEvent.Level >= LogEventLevel.Error ? EventLogEntryType.Error
                 : logEvent.Level == LogEventLevel.Warning ? EventLogEntryType.Warning
                 : EventLogEntryType.Information;
-            System.Diagnostics.EventLog.WriteEntry(source, texto.ToString(), tipo, eventIdProvider?.ComputeEventId(logEvent) ?? 0);
+            System.Diagnostics.EventLog.WriteEntry(source, text.ToString(), entryType, eventIdProvider?.ComputeEventId(logEvent) ?? 0);
         }
     }
 }

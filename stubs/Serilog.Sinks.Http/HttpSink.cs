@@ -46,21 +46,21 @@ namespace Serilog.Sinks.Http
     {
         public async Task EmitBatchAsync(IReadOnlyCollection<LogEvent> batch)
         {
-            var eventos = new List<string>();
+            var events = new List<string>();
             foreach (var logEvent in batch)
             {
-                using var texto = new StringWriter();
-                textFormatter.Format(logEvent, texto);
-                var evento = texto.ToString().Trim();
-                if (logEventLimitBytes == null || Encoding.UTF8.GetByteCount(evento) <= logEventLimitBytes)
-                    eventos.Add(evento);
+                using var text = new StringWriter();
+                textFormatter.Format(logEvent, text);
+                var formatted = text.ToString().Trim();
+                if (logEventLimitBytes == null || Encoding.UTF8.GetByteCount(formatted) <= logEventLimitBytes)
+                    events.Add(formatted);
             }
 
-            using var corpo = new StringWriter();
-            batchFormatter.Format(eventos, corpo);
-            using var conteudo = new MemoryStream(Encoding.UTF8.GetBytes(corpo.ToString()));
-            using var resposta = await httpClient.PostAsync(requestUri, conteudo, CancellationToken.None);
-            resposta.EnsureSuccessStatusCode();
+            using var body = new StringWriter();
+            batchFormatter.Format(events, body);
+            using var content = new MemoryStream(Encoding.UTF8.GetBytes(body.ToString()));
+            using var response = await httpClient.PostAsync(requestUri, content, CancellationToken.None);
+            response.EnsureSuccessStatusCode();
         }
     }
 }
@@ -78,12 +78,12 @@ namespace Serilog
             // configuration only sets up a caller's own IHttpClient; the stand-in's client needs none.
             var sink = new HttpSink(requestUri, logEventLimitBytes, textFormatter ?? new JsonFormatter(),
                 batchFormatter ?? new ArrayBatchFormatter(), httpClient ?? new JsonHttpClient());
-            var opcoes = new BatchingOptions
+            var options = new BatchingOptions
             {
                 BatchSizeLimit = logEventsInBatchLimit ?? 1000,
                 BufferingTimeLimit = period ?? TimeSpan.FromSeconds(2)
             };
-            return sinkConfiguration.Sink(sink, opcoes, restrictedToMinimumLevel, levelSwitch);
+            return sinkConfiguration.Sink(sink, options, restrictedToMinimumLevel, levelSwitch);
         }
     }
 }
