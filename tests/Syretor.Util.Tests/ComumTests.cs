@@ -49,6 +49,9 @@ public class ComumTests
             Comum.SetEnvironment(" teste ");
             Assert.Equal("teste", Comum.GetParameterByKey("Ambiente"));
             Assert.Equal("7", Comum.GetParameterByKey("IdSistemaMonitor"));
+            Assert.NotNull(Comum.GetParameterByKey("LicenseSpreadSheetGear"));
+            Comum.SetEnvironment("OUTRO");
+            Assert.Null(Comum.GetParameterByKey("LicenseSpreadSheetGear"));
         }
         finally
         {

@@ -173,7 +173,6 @@ namespace Syretor.Util
         /// <summary>
         /// Cache de leitura para evitar rebuild constante de configuração.
         /// </summary>
-        private static readonly ConfigurationBuilder _construtorConfiguracao = new();
         private static readonly Dictionary<string, IConfigurationRoot> _cacheConfiguracao = new();
 
         /// <summary>
@@ -530,12 +529,13 @@ namespace Syretor.Util
                 return;
             }
 
-            _construtorConfiguracao
+            IConfigurationRoot configuracao = new ConfigurationBuilder()
                 .SetBasePath(AppContext.BaseDirectory)
                 .AddJsonFile("appsettings.json", optional: false, reloadOnChange: true)
-                .AddJsonFile($"appsettings.{_environment}.json", optional: true, reloadOnChange: true);
+                .AddJsonFile($"appsettings.{_environment}.json", optional: true, reloadOnChange: true)
+                .Build();
 
-            _cacheConfiguracao.Add(_environment, _construtorConfiguracao.Build());
+            _cacheConfiguracao.Add(_environment, configuracao);
         }
 
         /// <summary>
