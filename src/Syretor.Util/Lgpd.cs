@@ -106,6 +106,9 @@ public class LGPD
             var SomenteNumeros = Comum.ReturnNumbersInText(dado);
             SomenteNumeros = Comum.RemoveSpecialCharacters(SomenteNumeros);
 
+            if (SomenteNumeros.Length < 5)
+                return dado;
+
             string com = SomenteNumeros.Substring(3, SomenteNumeros.Length - 5);
             string Doc = "";
 

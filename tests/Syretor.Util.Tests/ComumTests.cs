@@ -97,7 +97,7 @@ public class ComumTests
     [Fact]
     public void Texto_LimpaEAjusta()
     {
-        Assert.Equal("-123", Comum.ReturnNumbersInText("abc-123"));
+        Assert.Equal("123", Comum.ReturnNumbersInText("açaí-1 23"));
         Assert.Equal("0", Comum.ReturnNumbersInText("abc"));
         Assert.Equal("Joãoda", Comum.RemoveSpecialCharacters("João da!"));
         Assert.Equal("João da.", Comum.RemoveSpecialCharacters("João da.!", permitirEspaco: true, permitirPonto: true));
@@ -210,10 +210,10 @@ public class ComumTests
             documento.AddMainDocumentPart().Document = new Document(new Body(new Paragraph(new Run(new Text("Cliente: #NOME#, placa #PLACA#")))));
         }
 
-        var resultado = Comum.ReplaceInformationDocxFile(new() { ["#NOME#"] = "Ana", ["#PLACA#"] = "ABC1C34" }, original.ToArray());
+        var resultado = Comum.ReplaceInformationDocxFile(new() { ["#NOME#"] = "Ana & <Bia> $0", ["#PLACA#"] = "ABC1C34" }, original.ToArray());
 
         using var lido = WordprocessingDocument.Open(new MemoryStream(resultado), false);
-        Assert.Equal("Cliente: Ana, placa ABC1C34", lido.MainDocumentPart!.Document!.Body!.InnerText);
+        Assert.Equal("Cliente: Ana & <Bia> $0, placa ABC1C34", lido.MainDocumentPart!.Document!.Body!.InnerText);
     }
 
     [Fact]
@@ -267,7 +267,8 @@ public class ComumTests
         var tabela = new DataTable();
         tabela.Columns.Add("Nome");
         tabela.Columns.Add("Valor");
-        tabela.Rows.Add("Ana", "12.5");
+        tabela.Columns.Add("Idade");
+        tabela.Rows.Add("Ana", "12.5", null);
         var alvo = new Alvo();
 
         Comum.SetPropriedadesObjetoPorReflection(ref alvo, tabela);

@@ -46,8 +46,8 @@ public class HttpTests
     [Fact]
     public async Task AuthenticatorOAuth2_PedeOTokenUmaVezEAssinaOsPedidos()
     {
-        await using var servidor = await ServidorHttp.IniciarAsync(p => p.Caminho == "/oauth/token"
-            ? (200, "{\"access_token\":\"abc123\",\"token_type\":\"Bearer\",\"expires_in\":3600}")
+        await using var servidor = await ServidorHttp.IniciarAsync(p => p.Caminho.StartsWith("/oauth/")
+            ? (200, "{\"access_token\":\"abc123\",\"token_type\":\"Bearer\",\"expires_in\":" + (p.Caminho == "/oauth/token" ? 3600 : 0) + "}")
             : (200, "ok"));
         var cliente = new RestClient(new RestClientOptions(servidor.Url)
         {
@@ -61,5 +61,11 @@ public class HttpTests
         Assert.Equal(["/oauth/token", "/api/a", "/api/b"], pedidos.Select(p => p.Caminho));
         Assert.Equal("client_id=cliente&client_secret=segredo&grant_type=client_credentials", pedidos[0].Corpo);
         Assert.All(pedidos.Skip(1), p => Assert.Equal("Bearer abc123", p.Cabecalhos["Authorization"]));
+
+        // Um token já vencido é pedido de novo.
+        var expirado = new RestClient(new RestClientOptions(servidor.Url) { Authenticator = new AuthenticatorOAuth2(servidor.Url, "/oauth/expirado", "cliente", "segredo") });
+        await expirado.GetAsync(new RestRequest("/api/c"));
+        await expirado.GetAsync(new RestRequest("/api/d"));
+        Assert.Equal(["/oauth/expirado", "/api/c", "/oauth/expirado", "/api/d"], servidor.Pedidos.Skip(3).Select(p => p.Caminho));
     }
 }

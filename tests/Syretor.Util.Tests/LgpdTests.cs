@@ -10,6 +10,7 @@ public class LgpdTests
     [InlineData("EmailLGPDE", "joao@empresa.com.br", "Email", "j***@*******.com.br")]
     [InlineData("TelefoneLGPDT", "(11) 98765-4321", "Telefone", "(11)******321")]
     [InlineData("CpfLGPDC", "529.982.247-25", "Cpf", "529******25")]
+    [InlineData("CpfLGPDC", "não informado", "Cpf", "não informado")]
     [InlineData("RuaLGPDR", "Rua das Flores", "Rua", "Rua *** ******")]
     [InlineData("RuaLGPDR", "Avenida", "Rua", "Av*****")]
     [InlineData("NumeroLGPDU", "123", "Numero", "****")]

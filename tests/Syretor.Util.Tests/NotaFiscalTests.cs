@@ -52,6 +52,7 @@ public class NotaFiscalTests
         Assert.True(NotaFiscalUtil.ValidaDanfeCancelamento(NotaFiscalUtil.GetDataSetRegraAntiga(Encoding.UTF8.GetBytes(CancelamentoXml))));
         Assert.False(NotaFiscalUtil.ValidaDanfeCancelamento(NotaFiscalUtil.GetDataSetRegraAntiga(NotaXml)));
         Assert.Null(NotaFiscalUtil.GetDataSetRegraAntiga("<a>"));
+        Assert.Equal("B & C", NotaFiscalUtil.GetDataSetRegraAntiga("<r><emit><xNome>B &amp; C</xNome></emit></r>").Tables["emit"]!.Rows[0]["xNome"]);
     }
 
     [Fact]
@@ -59,6 +60,7 @@ public class NotaFiscalTests
     {
         Assert.Equal("B & C", NotaFiscalUtil.RetornaDocumentoXML("<a>B & C</a>").InnerText);
         Assert.Equal("B & C", NotaFiscalUtil.RetornaDocumentoXML(Encoding.UTF8.GetBytes("<a>B & C</a>")).InnerText);
+        Assert.Equal("B & C", NotaFiscalUtil.RetornaDocumentoXML(Encoding.UTF8.GetBytes("<a>B &amp; C</a>")).InnerText);
         Assert.Null(NotaFiscalUtil.RetornaDocumentoXML(" "));
         Assert.Equal("<a>B &amp; C</a>", Encoding.UTF8.GetString(NotaFiscalUtil.RetornaByteDocumentoXML("<a>B & C</a>")));
         Assert.Equal("<a />", NotaFiscalUtil.GetXmlDanfeByArrayByte([.. Encoding.UTF8.GetPreamble(), .. "<a />"u8.ToArray()]));

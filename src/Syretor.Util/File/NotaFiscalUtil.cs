@@ -2,11 +2,17 @@ using NFe.Classes;
 using NFe.Classes.Informacoes.Identificacao.Tipos;
 using Syretor.Util.Modelos;
 using System.Data;
+using System.Text.RegularExpressions;
 
 namespace Syretor.Util
 {
     public class NotaFiscalUtil
     {
+        /// <summary>
+        /// "&amp;" que não inicia uma referência de entidade do XML.
+        /// </summary>
+        private static readonly Regex RegexEComercialSolto = new("&(?!(?:amp|lt|gt|quot|apos|#[0-9]+|#x[0-9a-fA-F]+);)", RegexOptions.Compiled);
+
         public static NFe.Classes.NFe DeserializeNotaFiscal(string xml)
         {
             try
@@ -35,7 +41,7 @@ namespace Syretor.Util
         {
             try
             {
-                xml = xml.Replace("&", "&amp;");
+                xml = EscapaEComercial(xml);
                 DataSet ds = new DataSet();
                 System.IO.StringReader stream = new System.IO.StringReader(xml);
                 ds.ReadXml(stream, XmlReadMode.Auto);
@@ -51,7 +57,7 @@ namespace Syretor.Util
         {
             try
             {
-                string auxStr = System.Text.Encoding.UTF8.GetString(danfeByte).Replace("&", "&amp;");
+                string auxStr = EscapaEComercial(System.Text.Encoding.UTF8.GetString(danfeByte));
                 DataSet ds = new DataSet();
                 System.IO.StringReader stream = new System.IO.StringReader(auxStr);
                 ds.ReadXml(stream, XmlReadMode.Auto);
@@ -66,7 +72,7 @@ namespace Syretor.Util
         public static System.Xml.XmlDocument RetornaDocumentoXML(byte[] danfeByte)
         {
             var auxXML = System.Text.Encoding.UTF8.GetString(danfeByte);
-            auxXML = auxXML.Replace("&", "&amp;");
+            auxXML = EscapaEComercial(auxXML);
             System.Xml.XmlDocument auxDocument = new System.Xml.XmlDocument();
             if (string.IsNullOrWhiteSpace(auxXML)) return null;
             auxDocument.LoadXml(auxXML);
@@ -75,7 +81,7 @@ namespace Syretor.Util
 
         public static System.Xml.XmlDocument RetornaDocumentoXML(string xml)
         {
-            xml = xml.Replace("&", "&amp;");
+            xml = EscapaEComercial(xml);
             System.Xml.XmlDocument auxDocument = new System.Xml.XmlDocument();
             if (string.IsNullOrWhiteSpace(xml)) return null;
             auxDocument.LoadXml(xml);
@@ -84,11 +90,19 @@ namespace Syretor.Util
 
         public static byte[] RetornaByteDocumentoXML(string xml)
         {
-            xml = xml.Replace("&", "&amp;");
+            xml = EscapaEComercial(xml);
             System.Xml.XmlDocument auxDocument = new System.Xml.XmlDocument();
             if (string.IsNullOrWhiteSpace(xml)) return null;
             auxDocument.LoadXml(xml);
             return System.Text.Encoding.Default.GetBytes(auxDocument.OuterXml);
+        }
+
+        /// <summary>
+        /// Escapa o "&amp;" solto do texto, mantendo as referências de entidade já escapadas.
+        /// </summary>
+        private static string EscapaEComercial(string xml)
+        {
+            return xml == null ? null : RegexEComercialSolto.Replace(xml, "&amp;");
         }
 
         public static bool ValidaDanfeCancelamento(DataSet ds)

@@ -40,6 +40,7 @@ namespace Syretor.Util
             var json = JsonSerializer.Serialize(dados);
             using var content = new StringContent(json, Encoding.UTF8, "application/json");
             var response = httpClient.PostAsync(link, content).Result;
+            response.EnsureSuccessStatusCode();
         }
 
         public async Task PostAsync(string link, object dados)
@@ -55,7 +56,8 @@ namespace Syretor.Util
 
             var json = JsonSerializer.Serialize(dados);
             using var content = new StringContent(json, Encoding.UTF8, "application/json");
-            await httpClient.PostAsync(link, content);
+            var response = await httpClient.PostAsync(link, content);
+            response.EnsureSuccessStatusCode();
         }
         public void AtualizarAlertas()
         {

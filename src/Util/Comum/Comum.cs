@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
@@ -6,6 +7,7 @@ using System.Globalization;
 using System.Linq;
 using System.Net.Http.Json;
 using System.Reflection;
+using System.Security;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Encodings.Web;
@@ -173,7 +175,7 @@ namespace Syretor.Util
         /// <summary>
         /// Cache de leitura para evitar rebuild constante de configuração.
         /// </summary>
-        private static readonly Dictionary<string, IConfigurationRoot> _cacheConfiguracao = new();
+        private static readonly ConcurrentDictionary<string, IConfigurationRoot> _cacheConfiguracao = new();
 
         /// <summary>
         /// Cache imutável para evitar alocações repetidas e perda de desempenho na remoção de acentos.
@@ -221,7 +223,7 @@ namespace Syretor.Util
         /// <returns>Texto codificado em Base64.</returns>
         public static string EncodeTo64(string textoParaCodificar)
         {
-            byte[] codificado = Encoding.ASCII.GetBytes(textoParaCodificar);
+            byte[] codificado = Encoding.UTF8.GetBytes(textoParaCodificar);
 
             return Convert.ToBase64String(codificado);
         }
@@ -235,7 +237,7 @@ namespace Syretor.Util
         {
             byte[] result = Convert.FromBase64String(dadosCodificados);
 
-            return Encoding.ASCII.GetString(result);
+            return Encoding.UTF8.GetString(result);
         }
 
         /// <summary>
@@ -371,7 +373,12 @@ namespace Syretor.Util
             ConfigurarEventViewer(configuracaoLog, nome);
             ConfigurarLogHttp(configuracaoLog, tipoCompilacao, id);
 
-            return LoggerFactory.Create(builder => builder.AddSerilog(configuracaoLog.CreateLogger(), dispose: true)).CreateLogger(nome);
+            ILoggerFactory fabricaLog = LoggerFactory.Create(builder => builder.AddSerilog(configuracaoLog.CreateLogger(), dispose: true));
+
+            // Libera os destinos ao encerrar o processo, enviando os eventos pendentes.
+            AppDomain.CurrentDomain.ProcessExit += (_, _) => fabricaLog.Dispose();
+
+            return fabricaLog.CreateLogger(nome);
         }
 
         /// <summary>
@@ -535,7 +542,7 @@ namespace Syretor.Util
                 .AddJsonFile($"appsettings.{_environment}.json", optional: true, reloadOnChange: true)
                 .Build();
 
-            _cacheConfiguracao.Add(_environment, configuracao);
+            _cacheConfiguracao.TryAdd(_environment, configuracao);
         }
 
         /// <summary>
@@ -545,7 +552,7 @@ namespace Syretor.Util
         /// <returns>Somente dígitos.</returns>
         public static string ReturnNumbersInText(string texto)
         {
-            string result = RegexRemocaoLetras.Replace(texto, string.Empty);
+            string result = RegexRemocaoNumeros.Replace(texto, string.Empty);
 
             if (string.IsNullOrEmpty(result))
             {
@@ -1188,7 +1195,7 @@ namespace Syretor.Util
             foreach (KeyValuePair<string, string> dado in parametros)
             {
                 Regex regexText = new Regex(dado.Key, RegexOptions.None, RegexTimeout);
-                docText = regexText.Replace(docText, dado.Value);
+                docText = regexText.Replace(docText, _ => SecurityElement.Escape(dado.Value));
             }
 
             using (StreamWriter sw = new StreamWriter(wordDoc.MainDocumentPart.GetStream(FileMode.Create)))
@@ -1449,7 +1456,7 @@ namespace Syretor.Util
                 tipoPropriedade = new NullableConverter(prop.PropertyType).UnderlyingType;
             }
 
-            object valor = System.Convert.ChangeType(valorPropriedade, tipoPropriedade);
+            object valor = valorPropriedade is null or DBNull ? null : System.Convert.ChangeType(valorPropriedade, tipoPropriedade);
 
             prop.SetValue(objetoAlterar, valor);
         }

@@ -68,7 +68,7 @@ namespace Syretor.Util.OpenTelemetry
 					EndTime = startTimeLocal.Add(activity.Duration),
 					ScopeName = activity.Source.Name,
 					ScopeVersion = activity.Source.Version,
-					Tags = activity.TagObjects.ToDictionary(t => t.Key, t => t.Value?.ToString())
+					Tags = activity.TagObjects.DistinctBy(t => t.Key).ToDictionary(t => t.Key, t => t.Value?.ToString())
 				});
 			}
 
