@@ -5,6 +5,7 @@ public class CNPJ
     private const int TamanhoCpf = 11;
     private const int TamanhoCnpj = 14;
     private const int TamanhoRaizCnpj = 8;
+    private const int ModuloDigitoVerificador = 11;
     private static readonly int[] MultiplicadoresPrimeiroDigito = [5, 4, 3, 2, 9, 8, 7, 6, 5, 4, 3, 2];
     private static readonly int[] MultiplicadoresSegundoDigito = [6, 5, 4, 3, 2, 9, 8, 7, 6, 5, 4, 3, 2];
 
@@ -97,9 +98,9 @@ public class CNPJ
     private static int CalcularDigitoVerificador(string documento, int[] multiplicadores)
     {
         var soma = documento.Select((caractere, indice) => ObterValorCaractereCnpj(caractere) * multiplicadores[indice])
-                            .Sum() % TamanhoCpf;
+                            .Sum() % ModuloDigitoVerificador;
 
-        return soma >= 2 ? TamanhoCpf - soma : 0;
+        return soma >= 2 ? ModuloDigitoVerificador - soma : 0;
     }
 
     private static int ObterValorCaractereCnpj(char caractere)

@@ -43,6 +43,11 @@ namespace Syretor.Util
         private const int TamanhoCnpj = 14;
 
         /// <summary>
+        /// Módulo do cálculo dos dígitos verificadores.
+        /// </summary>
+        private const int ModuloDigitoVerificador = 11;
+
+        /// <summary>
         /// Quantidade máxima de itens por expressão "in" e por lote de log.
         /// </summary>
         private const int LimiteExpressaoOracle = 1000;
@@ -917,9 +922,9 @@ namespace Syretor.Util
         private static int CalcularDigitoVerificador(string documento, int[] multiplicadores)
         {
             int soma = documento.Select((digito, indice) => int.Parse(digito.ToString()) * multiplicadores[indice]).Sum();
-            int resto = soma % TamanhoCpf;
+            int resto = soma % ModuloDigitoVerificador;
 
-            return resto >= 2 ? TamanhoCpf - resto : 0;
+            return resto >= 2 ? ModuloDigitoVerificador - resto : 0;
         }
 
         /// <summary>
