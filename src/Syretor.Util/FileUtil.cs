@@ -29,10 +29,10 @@ public class FileUtil
             {
                 foreach (var file in listFile)
                 {
-                    var demoFile = zipArchive.CreateEntry(file.FileName ?? "");
+                    var zipEntry = zipArchive.CreateEntry(file.FileName ?? "");
 
                     using (var entryStream = new MemoryStream(file.ByteFile))
-                    using (var zipEntryStream = demoFile.Open())
+                    using (var zipEntryStream = zipEntry.Open())
                     {
                         await entryStream.CopyToAsync(zipEntryStream);
                     }

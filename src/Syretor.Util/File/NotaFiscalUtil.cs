@@ -247,10 +247,10 @@ namespace Syretor.Util
 
                     if (charAnterior == '0' && charAtual == '0' && charProximo == '0')
                     {
-                        for (int axl = 0; axl < auxNotaFiscal.Length; axl++)
+                        for (int j = 0; j < auxNotaFiscal.Length; j++)
                         {
-                            if (axl != i)
-                                newAuxNotaFiscal += auxNotaFiscal[axl];
+                            if (j != i)
+                                newAuxNotaFiscal += auxNotaFiscal[j];
                         }
                         break;
                     }

@@ -312,12 +312,12 @@ namespace Syretor.Util
         {
             using (SHA1 sha = SHA1.Create())
             {
-                byte[] msgarry = Encoding.Unicode.GetBytes(senha);
-                byte[] appendArray = new byte[saltArray.Length + msgarry.Length];
+                byte[] bytesSenha = Encoding.Unicode.GetBytes(senha);
+                byte[] appendArray = new byte[saltArray.Length + bytesSenha.Length];
 
                 //Preenche o array de bytes
                 saltArray.CopyTo(appendArray, 0);
-                msgarry.CopyTo(appendArray, saltArray.Length);
+                bytesSenha.CopyTo(appendArray, saltArray.Length);
                 return Convert.ToBase64String(sha.ComputeHash(appendArray));
             }
         }
