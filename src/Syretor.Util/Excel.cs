@@ -36,8 +36,7 @@ public static class Excel
             }
             row++;
         }
-        byte[] arquivoBytes = workbook.SaveToMemory(FileFormat.Excel8);
-        return arquivoBytes;
+        return workbook.SaveToMemory(FileFormat.Excel8);
     }
 
     private static void AddStyleHeader(IRange range)

@@ -237,7 +237,6 @@ public class FTP
                     await ftp.CreateDirectory(nomeDiretorio, true, token);
                     await ftp.Disconnect();
                 }
-                token = new CancellationToken();
                 break;
             }
             catch (Exception e)

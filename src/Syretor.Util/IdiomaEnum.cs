@@ -1,5 +1,3 @@
-using System.Text.Json;
-
 namespace Syretor.Util;
 
 internal enum IdiomaEnum : int

@@ -263,8 +263,7 @@ namespace Syretor.Util
                 auxNotaFiscal = newAuxNotaFiscal;
             }
 
-            notaFiscal = Convert.ToInt64(auxNotaFiscal);
-            return notaFiscal;
+            return Convert.ToInt64(auxNotaFiscal);
         }
 
         public static string GetXmlDanfeByArrayByte(byte[] arraybytes)
@@ -287,27 +286,21 @@ namespace Syretor.Util
         {
             if (string.IsNullOrWhiteSpace(chave) || chave.Length != 44) return string.Empty;
 
-            var auxCNPJ = chave.Substring(6, 14);
-
-            return auxCNPJ;
+            return chave.Substring(6, 14);
         }
 
         public static long ExtraiNumeroNotaFiscalDaChave(string chave)
         {
             if (string.IsNullOrWhiteSpace(chave) || chave.Length != 44) return 0;
 
-            var auxnota = chave.Substring(25, 9);
-
-            return Convert.ToInt64(auxnota);
+            return Convert.ToInt64(chave.Substring(25, 9));
         }
 
         public static long ExtraiSerieNotaFiscalDaChave(string chave)
         {
             if (string.IsNullOrWhiteSpace(chave) || chave.Length != 44) return 0;
 
-            var auxSerie = chave.Substring(22, 3);
-
-            return Convert.ToInt64(auxSerie);
+            return Convert.ToInt64(chave.Substring(22, 3));
         }
 
         public static DateTime? ExtraiDataEmissaNotaFiscalDaChave(string chave)

@@ -19,7 +19,6 @@ namespace Syretor.Util
 
             if (_configuracoes == null)
             {
-                _configuracoes = new Config();
                 _serializer = new XmlSerializer(typeof(Config));
 
                 using MemoryStream stream = new(_xml);

@@ -1,5 +1,4 @@
 using Syretor.Util.OpenTelemetry;
-using Syretor.Util;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using OpenTelemetry;
@@ -106,7 +105,7 @@ namespace Syretor.Util
             if (!string.IsNullOrWhiteSpace(sanitizedQueryString))
                 activity.AddTag("custom.http_request.query_string", sanitizedQueryString);
 
-            var idModulo = httpRequest.Headers["id_modulo"].ToString()!;
+            var idModulo = httpRequest.Headers["id_modulo"].ToString();
             if (!string.IsNullOrWhiteSpace(idModulo))
                 activity.AddTag("custom.http_request.id_modulo", idModulo);
 
@@ -131,7 +130,7 @@ namespace Syretor.Util
                     var jwt = handler.ReadToken(token) as JwtSecurityToken;
                     if (jwt is not null)
                     {
-                        var idPessoa = jwt.Claims.ToList().FirstOrDefault(x => x.Type == "id_pessoa")?.Value;
+                        var idPessoa = jwt.Claims.FirstOrDefault(x => x.Type == "id_pessoa")?.Value;
                         if (!string.IsNullOrWhiteSpace(idPessoa))
                             activity.AddTag("custom.http_request.id_pessoa", idPessoa);
                     }
